@@ -288,7 +288,7 @@ namespace SolriRen
           else
           { CC.ShowMsg("このファイル(グループ)には画像データはありません。", "EXC"); }
 
-          if (_group == CC.ALLG)
+          if (_group == CC.STR_THUMB)
           { pageTitle.Text      = "[" + _imgfile + "] グループ一覧"; }
           else
           { pageTitle.Text      = "[" + _imgfile + "]-[" + _group + "]"; }
@@ -374,7 +374,7 @@ namespace SolriRen
     {
       var pc                  = (PCanvasSmall)sender;
 
-      if (_group == CC.ALLG)
+      if (_group == CC.STR_THUMB)
       {
         string group          = pc.FGroup;
 
@@ -719,7 +719,7 @@ namespace SolriRen
       string          connString      = @"New=False;Compress=False;Synchronous=Off;UTF8Encoding=True;Version=3;Data Source=" + CC.FILES_FOLDER  + _imgfile + ".pdtx";
 
       _lstData                        = new List<PData>();
-      if (_group == CC.ALLG)
+      if (_group == CC.STR_THUMB)
       { _lstData                      = GetGroupList(connString); }
       else
       { _lstData                      = GetDataList(connString); }
