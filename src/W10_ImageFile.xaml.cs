@@ -60,8 +60,8 @@ namespace SolriRen
         /// </summary>
         private void ShowLstBox()
         {
-            lbxFiles.Items.Clear();
             _eventLbx = true;
+            lbxFiles.Items.Clear();
             foreach (string path in Directory.GetFiles(CC.FILES_FOLDER))
             {
                 string ext = Path.GetExtension(path);
