@@ -131,7 +131,8 @@ namespace SolriRen
             {
                 FillCbxGroup(lbxFiles.SelectedItem.ToString());
 
-                btnOpen.IsEnabled = true;
+                // A failed read may have deleted the file or cleared the selection.
+                btnOpen.IsEnabled = (0 <= lbxFiles.SelectedIndex);
             }
         }
 
