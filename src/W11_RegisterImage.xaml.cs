@@ -501,11 +501,13 @@ namespace SolriRen
                                 a = _lstData[0];
                                 cnt++;
                             }
-                            catch
+                            catch (Exception ex)
                             {
-                                // A failed row is skipped without notice and is not counted in
-                                // vcount.
-                                ;
+                                // A failed row is reported and not counted in vcount; the rest are
+                                // not tried.
+                                var s = "[" + ogp + "]-[" + fnm + "] のグループ変更でエラーが発生しました。" + CC.NL + ex.Message;
+                                CC.ShowMsg(s, "EXC");
+                                break;
                             }
                         }
                     }
@@ -533,9 +535,11 @@ namespace SolriRen
                         {
                             cmd.ExecuteNonQuery();
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                            ;
+                            var s = "[" + grp + "]-[" + fnm + "] の削除でエラーが発生しました。" + CC.NL + ex.Message;
+                            CC.ShowMsg(s, "EXC");
+                            break;
                         }
                     }
                 }
