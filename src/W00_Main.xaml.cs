@@ -74,8 +74,8 @@ namespace SolriRen
     // PopLarge
     private class PCanvasLarge : Canvas
     {
-      private readonly double MAX_WIDTH  = CC.SCR_HOR - 8 - 8;
-      private readonly double MAX_HEIGHT = CC.SCR_VER - 80 - 32 - 10 -10;
+      private readonly double MAX_WIDTH  = CC.SCR_HOR - MARGIN_LEFT_L - MARGIN_RIGHT_L;
+      private readonly double MAX_HEIGHT = CC.SCR_VER - 80 - 32 - MARGIN_TOP - MARGIN_BOTTOM;
       private bool           _filled;
       private byte[]         _fimage;
       private Image          _image;
@@ -286,7 +286,7 @@ namespace SolriRen
             _cleared            = false;
           }
           else
-          { CC.ShowMsg("このファイル(グループ)には画像データはありません。", "EXC"); }
+          { CC.ShowMsg("このファイル(グループ)には画像データはありません。", CC.EXC); }
 
           if (_group == CC.STR_THUMB)
           { pageTitle.Text      = "[" + _imgfile + "] グループ一覧"; }
@@ -328,7 +328,7 @@ namespace SolriRen
       this._fnamel            = pc.FName;
       this._fimagel           = pc.FImage;
 
-      pc.ContextMenu.FontFamily=new FontFamily("Meiryo");
+      pc.ContextMenu.FontFamily=CC.FNTFAM;
       var mmm                 = new MenuItem();
       mmm.Header              = "名前をつけて保存";
       mmm.FontSize            = 18;
@@ -344,7 +344,7 @@ namespace SolriRen
         sfd.FileName                  = this._fnamel;
         string dir                    = Settings.Default.W00SaveFolder;
         // A saved folder that no longer exists falls back to the drive root.
-        if (!Directory.Exists(dir)){ dir = @"C:\" ;}
+        if (!Directory.Exists(dir)){ dir = CC.DEF_FLD ;}
         sfd.InitialDirectory          = dir;
 
         if (sfd.ShowDialog() == SF.DialogResult.OK)
@@ -358,11 +358,11 @@ namespace SolriRen
             // The folder is remembered only after a successful save.
             Settings.Default.W00SaveFolder  = Path.GetDirectoryName(fname);
             Settings.Default.Save();
-            CC.ShowMsg("OK" , "INF");
+            CC.ShowMsg("OK" , CC.INF);
           }
           else
           {
-            CC.ShowMsg(err, "EXC");
+            CC.ShowMsg(err, CC.EXC);
           }
         }
         // The image bytes are released whether the dialog was confirmed or cancelled.
@@ -398,7 +398,7 @@ namespace SolriRen
           txtVisibleBtn.Text  = STR_TRU;
         }
         else
-        { CC.ShowMsg("このファイル(グループ)には画像データはありません。", "EXC"); }
+        { CC.ShowMsg("このファイル(グループ)には画像データはありません。", CC.EXC); }
 
         pageTitle.Text        = "[" + _imgfile + "]-[" + _group + "]";
         this.Cursor           = Cursors.Arrow;
@@ -512,7 +512,7 @@ namespace SolriRen
         // SQL文作成
         string sql              = "SELECT id, fgroup, fname, width, height, whratio, fimage FROM ImgTbl";
 
-        if (_group != "全グループ")
+        if (_group != CC.STR_ALL_GROUP)
         {
           sql                   = sql + " WHERE fgroup = @fgroup";
         }
@@ -521,7 +521,7 @@ namespace SolriRen
 
         using (var da           = new SQLiteDataAdapter(sql, con))
         {
-          if (_group != "全グループ")
+          if (_group != CC.STR_ALL_GROUP)
           { da.SelectCommand.Parameters.AddWithValue("@fgroup", _group); }
 
           // A file that cannot be read produces a message and an empty list, and the caller
@@ -533,7 +533,7 @@ namespace SolriRen
           catch (Exception exc)
           {
             string mess         = "このファイルは開くことができません。" + CC.NL + CC.NL + exc.Message;
-            CC.ShowMsg(mess, "EXC");
+            CC.ShowMsg(mess, CC.EXC);
           }
         }
       }
@@ -716,7 +716,7 @@ namespace SolriRen
     // スモールモードの画像
     private void CreatePCanvasSmall(ref bool result)
     {
-      string          connString      = @"New=False;Compress=False;Synchronous=Off;UTF8Encoding=True;Version=3;Data Source=" + CC.FILES_FOLDER  + _imgfile + ".pdtx";
+      string          connString      = CC.PRE_CNST + CC.FILES_FOLDER  + _imgfile + CC.DB_EXT;
 
       _lstData                        = new List<PData>();
       if (_group == CC.STR_THUMB)
@@ -813,7 +813,7 @@ namespace SolriRen
         pageTitle.Text                = "使用するＯＳが不適切です。";
         string          msg           = "Windows XP または Vista を使用してください。";
 
-        CC.ShowMsg(msg, "EXC");
+        CC.ShowMsg(msg, CC.EXC);
       }
       else
       {

@@ -43,12 +43,7 @@ namespace SolriRen
             _dbpath = dbpath;
             // New=False requires the database file to exist already. Synchronous=Off skips waiting
             // for disk flushes on each write.
-            _cnst = "New=False;" +
-                    "Compress=False;" +
-                    "Synchronous=Off;" +
-                    "UTF8Encoding=True;" +
-                    "Version=3;" +
-                    "Data Source=" + dbpath;
+            _cnst = CC.PRE_CNST + dbpath;
         }
         private void btnAddGroup_Click(object sender, RoutedEventArgs e)
         {
@@ -67,14 +62,14 @@ namespace SolriRen
             }
             if (CC.Contains(_lstGroup, ngp))
             {
-                CC.ShowMsg("このグループは登録済みです。", "EXC");
+                CC.ShowMsg("このグループは登録済みです。", CC.EXC);
                 return;
             }
             // This name is reserved and cannot be used as a group name.
-            if(ngp == "全グループ")
+            if(ngp == CC.STR_ALL_GROUP)
             {
                 msg = "グループ名に「全グループ」は使えません。";
-                CC.ShowMsg(msg, "EXC");
+                CC.ShowMsg(msg, CC.EXC);
                 return;
             }
             // Keep the list sorted, because FillCbxGroup shows it in list order.
@@ -87,7 +82,7 @@ namespace SolriRen
         {
             if (lbxFiles.SelectedItems.Count == 0)
             {
-                CC.ShowMsg("画像を選択してください。", "EXC");
+                CC.ShowMsg("画像を選択してください。", CC.EXC);
                 return;
             }
             if (CC.MsgCanceled("選択された画像を追加します。"))
@@ -109,14 +104,14 @@ namespace SolriRen
             if (lvwData.SelectedItems.Count == 0)
             {
                 var s = "グループ名変更対象の画像を選択してください。";
-                CC.ShowMsg(s, "EXC");
+                CC.ShowMsg(s, CC.EXC);
                 return;
             }
             int cnt = 0;
             AlterGroup(ref cnt);
             if (0 < cnt)
             {
-                CC.ShowMsg(cnt.ToString() + "件の変更を実施しました。", "INF");
+                CC.ShowMsg(cnt.ToString() + "件の変更を実施しました。", CC.INF);
                 FillLvwData();
             }
         }
@@ -138,7 +133,7 @@ namespace SolriRen
         {
             if (lvwData.SelectedItems.Count == 0)
             {
-                CC.ShowMsg("画像を選択してください。", "EXC");
+                CC.ShowMsg("画像を選択してください。", CC.EXC);
                 return;
             }
             if (CC.MsgCanceled("選択された画像を削除します。"))
@@ -156,10 +151,9 @@ namespace SolriRen
         {
             System.Windows.Forms.FolderBrowserDialog dlg = new System.Windows.Forms.FolderBrowserDialog();
             string dir = Properties.Settings.Default.W11FolderPath;
-            if (Directory.Exists(dir)) { }
-            else
+            if (!Directory.Exists(dir))
             {
-                dir = "C:\\";
+                dir = CC.DEF_FLD;
             }
             dlg.SelectedPath = dir;
             dlg.ShowNewFolderButton = false;
@@ -205,7 +199,7 @@ namespace SolriRen
                 else
                 {
                     item.IsSelected = false;
-                    CC.ShowMsg("[" + item.Content.ToString() + "]は存在しません。", "EXC");
+                    CC.ShowMsg("[" + item.Content.ToString() + "]は存在しません。", CC.EXC);
                 }
             }
             lbxFiles.UpdateLayout();
@@ -343,7 +337,7 @@ namespace SolriRen
             {
                 if (!System.IO.File.Exists(tblFolder.Text + item.Content.ToString()))
                 {
-                    CC.ShowMsg("[" + item.Content.ToString() + "]は存在しません。", "EXC");
+                    CC.ShowMsg("[" + item.Content.ToString() + "]は存在しません。", CC.EXC);
                     result = false;
                     return;
                 }
@@ -368,7 +362,7 @@ namespace SolriRen
                     if (ExistData(grp, lfname[i]))
                     {
                         var msg = "[" + grp + "]-[" + lfname[i] + "] の組み合わせは登録済みです。";
-                        CC.ShowMsg(msg, "EXC");
+                        CC.ShowMsg(msg, CC.EXC);
                         continue;
                     }
                     string sql = "INSERT INTO ImgTbl (fgroup, fname, udate, fsize, width, height, whratio, fimage) "
@@ -418,7 +412,7 @@ namespace SolriRen
                         // undone. result becomes false, so the caller does not refresh the list.
                         myt.Rollback();
                         var s = (i + 1).ToString() + "番目のファイルでエラーが発生しました。" + CC.NL + ex.Message;
-                        CC.ShowMsg(s, "EXC");
+                        CC.ShowMsg(s, CC.EXC);
                         result = false;
                         break;
                     }
@@ -431,7 +425,7 @@ namespace SolriRen
                     if (0 < cnt)
                     {
                         var s = cnt.ToString() + "件の画像を登録しました。";
-                        CC.ShowMsg(s, "INF");
+                        CC.ShowMsg(s, CC.INF);
                     }
                 }
                 cnn.Close();
@@ -506,7 +500,7 @@ namespace SolriRen
                                 // A failed row is reported and not counted in vcount; the rest are
                                 // not tried.
                                 var s = "[" + ogp + "]-[" + fnm + "] のグループ変更でエラーが発生しました。" + CC.NL + ex.Message;
-                                CC.ShowMsg(s, "EXC");
+                                CC.ShowMsg(s, CC.EXC);
                                 break;
                             }
                         }
@@ -538,7 +532,7 @@ namespace SolriRen
                         catch (Exception ex)
                         {
                             var s = "[" + grp + "]-[" + fnm + "] の削除でエラーが発生しました。" + CC.NL + ex.Message;
-                            CC.ShowMsg(s, "EXC");
+                            CC.ShowMsg(s, CC.EXC);
                             break;
                         }
                     }
@@ -700,7 +694,7 @@ namespace SolriRen
             if (!System.IO.File.Exists(path))
             {
                 string fname = System.IO.Path.GetFileName(path);
-                CC.ShowMsg("[" + fname + "]は存在しません。", "EXC");
+                CC.ShowMsg("[" + fname + "]は存在しません。", CC.EXC);
                 // A missing file clears the whole selection, not just the missing item.
                 DisSelectLbxFiles();
                 return;

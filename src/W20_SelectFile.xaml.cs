@@ -56,14 +56,14 @@ namespace SolriRen
             // An empty group list means the chosen file has no image groups, or its check failed.
             if (cbxGroup.Items.Count == 0)
             {
-                CC.ShowMsg("このファイルには画像データはありません。", "EXC"); return;
+                CC.ShowMsg("このファイルには画像データはありません。", CC.EXC); return;
             }
 
             // When "all groups" is ticked, the combo box has no selection, so a fixed marker
             // string is returned as the group instead of a group name.
             if (chkGroup.IsChecked == true)
             {
-                _group = "NtKhumIbnaRilclMikGingtmKoSn";
+                _group = CC.STR_THUMB;
             }
             else
             {
@@ -159,9 +159,8 @@ namespace SolriRen
 
             cbxGroup.Items.Clear();
 
-            string path = CC.FILES_FOLDER + filename + ".pdtx";
-            string connString = @"New=False;Compress=False;Synchronous=Off;UTF8Encoding=True;Version=3;Data Source="
-                                + path;
+            string path = CC.FILES_FOLDER + filename + CC.DB_EXT;
+            string connString = CC.PRE_CNST + path;
             try
             {
                 List<string> lstGroup = CC.GetLstGroup(connString);
@@ -169,7 +168,7 @@ namespace SolriRen
                 // Index 0 is always the "all groups" entry, so real group names start at index 1.
                 if (0 < lstGroup.Count)
                 {
-                    cbxGroup.Items.Add("全グループ");
+                    cbxGroup.Items.Add(CC.STR_ALL_GROUP);
 
                     for (int i = 0; i < lstGroup.Count; ++i)
                     {
@@ -252,7 +251,7 @@ namespace SolriRen
             foreach (string path in Directory.GetFiles(CC.FILES_FOLDER))
             {
                 string ex = Path.GetExtension(path);
-                if (ex == ".pdtx")
+                if (ex == CC.DB_EXT)
                 {
                     string fn = Path.GetFileNameWithoutExtension(path);
                     if (0 < fn.Length)
