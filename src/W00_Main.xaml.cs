@@ -110,7 +110,6 @@ namespace SolriRen
         _image.Source         = bmp;
 
         this.Children.Add(_image);
-        bmp  = null;
         _filled = true;
       }
 
@@ -186,7 +185,6 @@ namespace SolriRen
         _image.Source         = bmp;
 
         this.Children.Add(_image);
-        bmp  = null;
         _filled = true;
       }
 
@@ -236,7 +234,6 @@ namespace SolriRen
       // The main background is swapped while the dialog is open and restored after it closes.
       grdMain.Background      = CC.BRS_BG_HIDE;
       dlg.ShowDialog();
-      dlg                     = null;
       grdMain.Background      = CC.BRS_BG_MAIN;
     }
 

@@ -87,7 +87,7 @@ namespace SolriRen
             bool? rslt = wcin.ShowDialog();
             // ShowDialog returns null or false when the box is closed without confirming; only
             // true proceeds.
-            if (rslt == true && rslt != null)
+            if (rslt == true)
             {
                 filename = wcin.Response;
             }
@@ -226,7 +226,6 @@ namespace SolriRen
             grdMain.Background = CC.BRS_BG_HIDE;
             nextpage.ShowDialog();
             grdMain.Background = CC.BRS_BG_MAIN;
-            nextpage = null;
         }
 
         private void lbxFiles_SelectionChanged(object sender, SelectionChangedEventArgs e)

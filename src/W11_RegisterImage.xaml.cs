@@ -321,8 +321,7 @@ namespace SolriRen
                         if (0 < dtb.Rows.Count)
                         {
                             // Only the first matching row is used.
-                            var blob = (byte[])dtb.Rows[0][0];
-                            buf = blob;
+                            buf = (byte[])dtb.Rows[0][0];
                         }
                     }
                 }
@@ -437,7 +436,7 @@ namespace SolriRen
             // The dialog is placed at the window's right edge, level with its vertical middle.
             int l = (int)(this.Left + this.Width);
             int t = (int)(this.Top + this.Height / 2);
-            string name = ((ImgData)lvwData.SelectedItems[0]).FName.ToString();
+            string name = ((ImgData)lvwData.SelectedItems[0]).FName;
             // Pass the name to the dialog without its last extension, e.g. "cat.jpg" becomes
             // "cat".
             var idx = name.LastIndexOf('.');
@@ -487,12 +486,10 @@ namespace SolriRen
                             cmd.Parameters.AddWithValue("@name", fnm);
                             try
                             {
-                                var a = _lstData[0];
                                 cmd.ExecuteNonQuery();
                                 // Update the in-memory copy after the row succeeds, so ExistData
                                 // sees the move when the next selected item is checked.
                                 SubstituteGroup(ogp, ngp, fnm);
-                                a = _lstData[0];
                                 cnt++;
                             }
                             catch (Exception ex)
@@ -685,7 +682,6 @@ namespace SolriRen
                 im.Stretch = Stretch.Uniform;
                 im.Source = bmpi;
                 cvsDest.Children.Add(im);
-                im = null;
             }
         }
         private void PutImage2CvsSource(string path)
@@ -713,7 +709,6 @@ namespace SolriRen
                 im.Stretch = Stretch.Uniform;
                 im.Source = wrb;
                 cvsSource.Children.Add(im);
-                im = null;
             }
         }
         private void SubstituteGroup(string oldgp, string newgp, string fname)
