@@ -58,7 +58,7 @@ namespace SolriRen
     private PCanvasSmall[] _pcSml;
     private View _view = View.Small;
 
-    #region Private Clases
+    #region Private Classes
     // DataType
     private class PData
     {
@@ -326,11 +326,11 @@ namespace SolriRen
       this._fimagel           = pc.FImage;
 
       pc.ContextMenu.FontFamily=CC.FNTFAM;
-      var mmm                 = new MenuItem();
-      mmm.Header              = "名前をつけて保存";
-      mmm.FontSize            = 18;
-      mmm.Click               += new RoutedEventHandler(PcvsLargeCMenu_Click);
-      pc.ContextMenu.Items.Add(mmm);
+      var menuItem            = new MenuItem();
+      menuItem.Header         = "名前をつけて保存";
+      menuItem.FontSize       = 18;
+      menuItem.Click          += new RoutedEventHandler(PcvsLargeCMenu_Click);
+      pc.ContextMenu.Items.Add(menuItem);
     }
 
     private void PcvsLargeCMenu_Click(object sender, RoutedEventArgs e)
@@ -727,7 +727,7 @@ namespace SolriRen
       }
 
       int       posList               = 0;
-      bool      isEvenNum             = false;
+      bool      pendingPortrait       = false;
       _pcSml                          = new PCanvasSmall[_lstData.Count];
       _posMaxSml                      = 0;
 
@@ -737,7 +737,7 @@ namespace SolriRen
 
         // posList counts layout slots filled top to bottom, then left to right: column = posList /
         // _prow, row = posList % _prow. With _prow 6, slot 13 is column 2, row 1.
-        if ( isEvenNum && _pcSml[i].Port)
+        if ( pendingPortrait && _pcSml[i].Port)
         {
           // A portrait that follows an unpaired portrait shares the previous slot and sits half a
           // step (98 px) further right, so two portraits fill one landscape-sized cell.
@@ -748,7 +748,7 @@ namespace SolriRen
         {
           // The pending portrait was not followed by a second portrait, so its slot is closed here
           // before this image takes the next one.
-          if (isEvenNum) posList++;
+          if (pendingPortrait) posList++;
           Canvas.SetLeft(_pcSml[i], posList / _prow * SPC_H_SML + MARGIN_LEFT);
           Canvas.SetTop(_pcSml[i] , posList % _prow * SPC_V_SML + MARGIN_TOP);
         }
@@ -766,18 +766,18 @@ namespace SolriRen
           // slot used.
           if (i == _lstData.Count -1) 
           { posList       = posList + 1; }
-          else if (isEvenNum)
+          else if (pendingPortrait)
           {
             posList       = posList + 1;
-            isEvenNum     = false;
+            pendingPortrait = false;
           }
           else
-          { isEvenNum     = true; }
+          { pendingPortrait = true; }
         }
         else
         {
           posList         = posList + 1;
-          isEvenNum       = false;
+          pendingPortrait = false;
         }
       }
 

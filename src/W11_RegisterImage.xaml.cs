@@ -143,7 +143,7 @@ namespace SolriRen
             DeleteFiles();
             FillLvwData();
         }
-        private void btnDisSelectl_Click(object sender, RoutedEventArgs e)
+        private void btnDisSelect_Click(object sender, RoutedEventArgs e)
         {
             DisSelectLbxFiles();
         }
@@ -252,7 +252,7 @@ namespace SolriRen
                 var buf = GetImageByteFromDb((ImgData)lvwData.SelectedItems[0]);
                 if (null != buf)
                 {
-                    PutImage2CvsDestiny(buf);
+                    PutImage2CvsDest(buf);
                 }
             }
             else
@@ -347,7 +347,7 @@ namespace SolriRen
             {
                 cnn.Open();
                 result = true;
-                SQLiteTransaction myt = cnn.BeginTransaction();
+                SQLiteTransaction transaction = cnn.BeginTransaction();
                 string grp = string.Empty;
                 // With no group selected, images are stored under the empty-string group.
                 if (0 <= cbxGroup.SelectedIndex)
@@ -409,7 +409,7 @@ namespace SolriRen
                     {
                         // On the first failure, everything inserted so far in this batch is
                         // undone. result becomes false, so the caller does not refresh the list.
-                        myt.Rollback();
+                        transaction.Rollback();
                         var s = (i + 1).ToString() + "番目のファイルでエラーが発生しました。" + CC.NL + ex.Message;
                         CC.ShowMsg(s, CC.EXC);
                         result = false;
@@ -420,7 +420,7 @@ namespace SolriRen
                 // clear result.
                 if (result)
                 {
-                    myt.Commit();
+                    transaction.Commit();
                     if (0 < cnt)
                     {
                         var s = cnt.ToString() + "件の画像を登録しました。";
@@ -662,7 +662,7 @@ namespace SolriRen
                 }
             }
         }
-        private void PutImage2CvsDestiny(byte[] imgbyte)
+        private void PutImage2CvsDest(byte[] imgbyte)
         {
             cvsDest.Children.Clear();
             using (MemoryStream mst = new MemoryStream(imgbyte))
