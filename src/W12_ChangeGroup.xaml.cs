@@ -5,7 +5,7 @@ using System.Windows;
 namespace SolriRen
 {
     /// <summary>
-    /// W12_ChangeGroup.xaml 的交互逻辑
+    /// W12_ChangeGroup.xaml の相互作用ロジック
     /// </summary>
     public partial class W12_ChangeGroup : Window
     {  

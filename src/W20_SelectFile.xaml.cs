@@ -7,7 +7,7 @@ using System.Windows.Input;
 namespace SolriRen
 {
     /// <summary>
-    /// W20_SelectFile.xaml 的交互逻辑
+    /// W20_SelectFile.xaml の相互作用ロジック
     /// </summary>
     public partial class W20_SelectFile : Window
     {
